@@ -104,6 +104,10 @@ namespace DDJThumbnail
                 };
                 progressForm.Controls.Add(progressBar);
                 progressForm.Controls.Add(label);
+                // Set once the window is shown; Invoke needs the window's handle, which a late start
+                // of the task below would not have made yet.
+                var shown = new System.Threading.ManualResetEventSlim();
+                progressForm.Shown += (s, e) => shown.Set();
                 // 启动进度窗体
                 Task.Run(() => {
                     // Application.Run gives the progress window its own message loop on a separate
@@ -111,7 +115,7 @@ namespace DDJThumbnail
                     Application.Run(progressForm);
                 });
                 // 确保进度条窗体准备好
-                System.Threading.Thread.Sleep(100);
+                shown.Wait();
                 // 遍历每个文件夹
                 foreach (string folder in folders)
                 {
@@ -161,7 +165,7 @@ namespace DDJThumbnail
                             try
                             {
                                 // Invoke runs the update on the window's thread and waits for it;
-                                // if the window's handle is not ready or is already gone, Invoke
+                                // if the window's handle is already gone, Invoke
                                 // throws and the empty catch drops only this update.
                                 progressForm.Invoke(new Action(() => 
                                 {

@@ -101,6 +101,10 @@ namespace DDJThumbnail
                 };
                 progressForm.Controls.Add(progressBar);
                 progressForm.Controls.Add(label);
+                // Set once the window is shown; Invoke needs the window's handle, which a late start
+                // of the task below would not have made yet.
+                var shown = new System.Threading.ManualResetEventSlim();
+                progressForm.Shown += (s, e) => shown.Set();
                 // 启动进度窗体
                 Task.Run(() => {
                     // Application.Run gives the window its own message loop on a separate task, so
@@ -108,7 +112,7 @@ namespace DDJThumbnail
                     Application.Run(progressForm);
                 });
                 // 确保进度条窗体准备好
-                System.Threading.Thread.Sleep(100);
+                shown.Wait();
                 // 遍历每个文件夹
                 foreach (string folder in folders)
                 {
@@ -155,7 +159,7 @@ namespace DDJThumbnail
                             try
                             {
                                 // Invoke waits for the update on the window's thread; if the
-                                // handle is not ready or is gone, it throws and the empty catch
+                                // handle is gone, it throws and the empty catch
                                 // drops only this update.
                                 progressForm.Invoke(new Action(() => 
                                 {
