@@ -188,8 +188,13 @@ namespace DDJThumbnail
                     // Written only when something failed, with one "path (reason)" line per file,
                     // replacing any earlier log of that name.
                     string logPath = Path.Combine(outputFolder, "_conversion_errors.log");
-                    File.WriteAllLines(logPath, errors);
-                    errorLog = $"\n\nError log: {logPath}";
+                    // A log that cannot be written leaves its line out of the summary, which still shows.
+                    try
+                    {
+                        File.WriteAllLines(logPath, errors);
+                        errorLog = $"\n\nError log: {logPath}";
+                    }
+                    catch { }
                 }
                 // 使用自定义辅助类显示消息对话框
                 UIHelper.ShowTopMostMessage($"Conversion completed!\n\nSuccess: {success}\nErrors: {errors.Count}{errorLog}", 
