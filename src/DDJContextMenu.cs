@@ -47,7 +47,8 @@ namespace DDJThumbnail
                 {
                     var bytes = File.ReadAllBytes(path);
                     // 解码
-                    Bitmap bmp = DDJCodec.DecodeDDJ(bytes);
+                    // The using releases the bitmap when the save throws as well.
+                    using (Bitmap bmp = DDJCodec.DecodeDDJ(bytes))
                     // A null bitmap writes nothing and shows no message for that file.
                     if (bmp != null)
                     {
@@ -56,7 +57,6 @@ namespace DDJThumbnail
                         // ChangeExtension keeps the folder and base name, so "C:\tex\a.ddj"
                         // becomes "C:\tex\a.png"; an existing PNG of that name is written over.
                         bmp.Save(outPath, System.Drawing.Imaging.ImageFormat.Png);
-                        bmp.Dispose();
                     }
                 }
                 catch (Exception ex)

@@ -128,7 +128,8 @@ namespace DDJThumbnail
                         {
                             try
                             {
-                                Bitmap bmp = DDJCodec.DecodeDDJ(File.ReadAllBytes(ddjPath));
+                                // The using releases the bitmap when the folder or the save throws too.
+                                using (Bitmap bmp = DDJCodec.DecodeDDJ(File.ReadAllBytes(ddjPath)))
                                 if (bmp != null)
                                 {
                                     // 计算相对路径，保持目录结构
@@ -143,7 +144,6 @@ namespace DDJThumbnail
                                         Directory.CreateDirectory(outputDir);
                                     // 保存为PNG
                                     bmp.Save(outputPath, System.Drawing.Imaging.ImageFormat.Png);
-                                    bmp.Dispose();
                                     success++;
                                 }
                                 else
