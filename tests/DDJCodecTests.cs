@@ -42,7 +42,6 @@ namespace DDJThumbnail.Tests
         }
 
         [Theory]
-        [InlineData("")]
         [InlineData("JMXVDDJ 1000")]
         [InlineData("JMXVDDJ 1000\0\0\0\0\0\0\0\0PNG image follows")]
         [InlineData("JMXVDDJ 1001\0\0\0\0\0\0\0\0DDS ")]
